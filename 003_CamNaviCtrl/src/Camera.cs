@@ -265,7 +265,7 @@ namespace CamNaviCtrl
             {
                 // The return code of the registration is ignored. If registration fails, handlers
                 // are still added but are never raised.
-                CamNaviApi.CN_RegEventListener(m_pCamera, (uint)EVT_TYPE.CN_EVT_DIINT, m_pDiIntListener, IntPtr.Zero);
+                CamNaviApi.CN_RegEventListener(m_pCamera, (uint)EVENT_TYPE.EVENT_DIO_DI_INTERRUPT, m_pDiIntListener, IntPtr.Zero);
             }
         }
 
@@ -306,7 +306,7 @@ namespace CamNaviCtrl
 
             if (isFirstHandle)
             {
-                CamNaviApi.CN_RegEventListener(m_pCamera, (uint)EVT_TYPE.CN_EVT_CONNECT, m_pConnectListener, IntPtr.Zero);
+                CamNaviApi.CN_RegEventListener(m_pCamera, (uint)EVENT_TYPE.EVENT_CAM_CAMERA_CONNECTED, m_pConnectListener, IntPtr.Zero);
             }
         }
 
@@ -342,7 +342,7 @@ namespace CamNaviCtrl
 
             if (isFirstHandle)
             {
-                CamNaviApi.CN_RegEventListener(m_pCamera, (uint)EVT_TYPE.CN_EVT_DISCONNECT, m_pDisconnectListener, IntPtr.Zero);
+                CamNaviApi.CN_RegEventListener(m_pCamera, (uint)EVENT_TYPE.EVENT_CAM_CAMERA_DISCONNECTED, m_pDisconnectListener, IntPtr.Zero);
             }
         }
 
@@ -378,7 +378,7 @@ namespace CamNaviCtrl
 
             if (isFirstHandle)
             {
-                CamNaviApi.CN_RegEventListener(m_pCamera, (uint)EVT_TYPE.CN_EVT_IMAGEREADY, m_pImageReadyListener, IntPtr.Zero);
+                CamNaviApi.CN_RegEventListener(m_pCamera, (uint)EVENT_TYPE.EVENT_CAM_IMAGE_READY, m_pImageReadyListener, IntPtr.Zero);
             }
         }
 

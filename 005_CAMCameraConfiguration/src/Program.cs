@@ -92,13 +92,13 @@ namespace CAM_CameraConfiguration
                 Console.WriteLine("ERROR: Invalid PixelFormat node !!");
                 return;
             }
-            String pixelFormat = configure.PixelFormat.Value;
+            long pixelFormat = configure.PixelFormat.Value;
             if (configure.AcquisitionMode == null)
             {
                 Console.WriteLine("ERROR: Invalid AcquisitionMode node !!");
                 return;
             }
-            String acqMode = configure.AcquisitionMode.Value;
+            long acqMode = configure.AcquisitionMode.Value;
 
             //camera 노출값
             NodeInt node_exp = configure.GetIntNode("ExposureTimeRaw");
@@ -119,7 +119,7 @@ namespace CAM_CameraConfiguration
                 Console.WriteLine("ERROR: Invalid TriggerSource node !!");
                 return;
             }
-            String tiggerSource = node_TriggerSource.Value;
+            long tiggerSource = node_TriggerSource.Value;
 
             NodeEnum node_TriggerMode = configure.GetEnumNode("TriggerMode");
             if (node_TriggerMode == null)
@@ -127,7 +127,7 @@ namespace CAM_CameraConfiguration
                 Console.WriteLine("ERROR: Invalid TriggerMode node !!");
                 return;
             }
-            String triggerMode = node_TriggerMode.Value;
+            long triggerMode = node_TriggerMode.Value;
 
             //camera Gain
             NodeInt node_gain = configure.GetIntNode("GainRaw");
