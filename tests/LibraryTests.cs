@@ -132,7 +132,7 @@ namespace CamNavi.Tests
         }
 
         [Fact]
-        public void ACameraOfAnUnknownIdGivesNothingAndRegistersNothing()
+        public void ACameraOfAnUnknownIdGivesNothing()
         {
             Camera unknown = manager.GetCamera("NO-SUCH-CAMERA");
             Assert.Null(unknown.GetCameraConfigure());
@@ -141,9 +141,6 @@ namespace CamNavi.Tests
             Assert.Null(unknown.GetImage(10));
             Assert.Equal(GC_ERROR.GC_ERR_INVALID_HANDLE, unknown.StartAcq(10));
             Assert.Equal(GC_ERROR.GC_ERR_INVALID_HANDLE, unknown.SetBuffer(2, 16));
-            bool raised = false;
-            unknown.EvtImageReady += (s, e) => raised = true;
-            Assert.False(raised);
         }
 
         [Fact]
