@@ -504,11 +504,18 @@ int64_t CN_GetStringMaxLength(Node *n) { return (n = typed(n, T_STRING)) ? n->im
 
 /* ---------------------------------------------------------------- card */
 
+/* The index of the register at this address, or nregs when none was written there. */
+static int reg_index(const Card *card, uint64_t addr)
+{
+    int i = 0;
+    while (i < card->nregs && card->regs[i].addr != addr) i++;
+    return i;
+}
+
 int CN_WriteRegData(Card *card, uint64_t addr, uint32_t *buffer, uint64_t *size)
 {
     if (!card || !buffer) return ERR_INVALID_PARAMETER;
-    int i = 0;
-    while (i < card->nregs && card->regs[i].addr != addr) i++;
+    int i = reg_index(card, addr);
     if (i == card->nregs) {
         card->regs = realloc(card->regs, (card->nregs + 1) * sizeof *card->regs);
         card->regs[card->nregs++].addr = addr;
@@ -521,9 +528,8 @@ int CN_WriteRegData(Card *card, uint64_t addr, uint32_t *buffer, uint64_t *size)
 int CN_ReadRegData(Card *card, uint64_t addr, uint32_t *buffer, uint64_t *size)
 {
     if (!card || !buffer) return ERR_INVALID_PARAMETER;
-    *buffer = 0;
-    for (int i = 0; i < card->nregs; i++)
-        if (card->regs[i].addr == addr) *buffer = card->regs[i].value;
+    int i = reg_index(card, addr);
+    *buffer = i < card->nregs ? card->regs[i].value : 0;
     if (size) *size = 4;
     return OK;
 }
