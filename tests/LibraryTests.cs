@@ -56,16 +56,20 @@ namespace CamNavi.Tests
 
             NodeString name = card.GetStringNode("CardName");
             Assert.Equal("LightCard", name.Value);
-            Assert.Equal(32, name.MaxLength);
+            Assert.Equal(80, name.MaxLength);
             name.Value = "Line A light";
             Assert.Equal("Line A light", name.Value);
+            name.Value = "Line A light, station 4, left camera 01, ring light white, 24 V, 30 mm lens";
+            Assert.Equal("Line A light, station 4, left camera 01, ring light white, 24 V, 30 mm lens", name.Value);
+            Assert.Equal("", new NodeString(IntPtr.Zero).Value);
         }
 
         [Fact]
         public void CardRegistersKeepWhatIsWritten()
         {
             uint value = 0xCAFE0042;
-            Assert.Equal(GC_ERROR.GC_ERR_SUCCESS, card.WriteRegData(0x2000, out value, out ulong size));
+            ulong size = 4;
+            Assert.Equal(GC_ERROR.GC_ERR_SUCCESS, card.WriteRegData(0x2000, ref value, ref size));
             Assert.Equal(GC_ERROR.GC_ERR_SUCCESS, card.ReadRegData(0x2000, out uint read, out size));
             Assert.Equal(0xCAFE0042u, read);
             Assert.Equal(4ul, size);
@@ -116,6 +120,21 @@ namespace CamNavi.Tests
             Assert.Equal(GC_ERROR.GC_ERR_SUCCESS, manager.ReleaseCamera(manager.GetCameraID(0)));
             Assert.Null(camera.GetImage(300));
             Assert.Equal(GC_ERROR.GC_ERR_INVALID_ID, manager.ReleaseCamera("NO-SUCH-CAMERA"));
+        }
+
+        [Fact]
+        public void GetImageCopiesTheWholeFrameAfterTheImageGrows()
+        {
+            configure.AcquisitionStart.Execute();
+            camera.StartAcq(1);
+            Assert.Equal(640 * 480, camera.GetImage(1000).ImageBase.Length);
+            camera.StopAcq();
+            configure.Height.Value = 960;
+            camera.StartAcq(1);
+            EvtImgData image = camera.GetImage(1000);
+            Assert.Equal(640 * 960, image.ImageBase.Length);
+            Assert.Equal(959 % 256, image.ImageBase[640 * 959]);   // frame 0, last row
+            camera.StopAcq();
         }
 
         [Fact]

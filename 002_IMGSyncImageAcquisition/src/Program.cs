@@ -53,8 +53,8 @@ namespace IMG_SyncImageAcquisition
                 Console.WriteLine("ERROR: Invalid TLParamsLocked node !!");
                 return;
             }
-            // Value 1 locks transport layer parameters while the camera streams; nothing below
-            // sets it back to 0, so leaving early does not undo it.
+            // Value 1 locks transport layer parameters while the camera streams; the normal end
+            // sets it back to 0, but leaving early does not undo it.
             camConf.TLParamsLocked.Value = 1L;
             
 
@@ -154,6 +154,7 @@ namespace IMG_SyncImageAcquisition
 
             // close thread and free buffers and settings 
             cam.StopAcq();
+            camConf.TLParamsLocked.Value = 0L;
         }
     }
 }

@@ -132,12 +132,12 @@ namespace CamNaviCtrl
         public static extern GC_ERROR CN_ReadRegData(IntPtr pConfigure, ulong iAddress, out uint pBuffer, out ulong iSize);
 
         /// <summary>
-        /// The write call uses out parameters, so the CLR does not marshal the caller's pBuffer and
-        /// iSize values into native code.
+        /// The write call uses ref parameters, so the caller's pBuffer and iSize values reach native
+        /// code.
         /// </summary>
         [DllImport("CamNavi.dll", CharSet = CharSet.Ansi)]
         [SuppressUnmanagedCodeSecurity]
-        public static extern GC_ERROR CN_WriteRegData(IntPtr pConfigure, ulong iAddress, out uint pBuffer, out ulong iSize);
+        public static extern GC_ERROR CN_WriteRegData(IntPtr pConfigure, ulong iAddress, ref uint pBuffer, ref ulong iSize);
 
         [DllImport("CamNavi.dll", CharSet = CharSet.Ansi)]
         [SuppressUnmanagedCodeSecurity]

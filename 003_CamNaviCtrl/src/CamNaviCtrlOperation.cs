@@ -97,8 +97,8 @@ namespace CamNaviCtrl
             // โหลดขนาดภาพ
             m_iImageSize = CamNaviApi.CN_GetImageSize(m_pImage);
 
-            // The cached managed buffer is kept across Init, so a later copy reuses an array sized
-            // for the first image.
+            // The cached managed buffer is kept across Init; GetImageBase makes a new one when the
+            // new image size no longer matches it.
             return GC_ERROR.GC_ERR_SUCCESS;
         }
 
@@ -118,13 +118,13 @@ namespace CamNaviCtrl
             // อ็อบเจ็กต์ภาพยังไม่พร้อม
             if (m_pImage == System.IntPtr.Zero)
             {
-                // The buffer is allocated once and then reused, so every call returns the same
-                // array, overwritten in place.
+                // The buffer is reused while the image size stays the same, so such calls return
+                // the same array, overwritten in place.
                 return null;
             }
 
             // สร้างอาร์เรย์ถ้ายังไม่มี: ต้องแปลง UInt32 → Int32
-            if (m_byImageBuffer == null)
+            if (m_byImageBuffer == null || m_byImageBuffer.Length != m_iImageSize)
             {
                 Int32 iImageSize = 0;
                 try
@@ -594,7 +594,7 @@ namespace CamNaviCtrl
         /// <summary>
         /// The DLL name contains a trailing space as written; the entry point is looked up by name.
         /// </summary>
-        [DllImport("kernel32.dll ", EntryPoint = "CopyMemory")]
+        [DllImport("kernel32.dll ", EntryPoint = "RtlMoveMemory")]
         [System.Security.SuppressUnmanagedCodeSecurity]
         public static extern unsafe void CopyMemory(void* dst, void* src, Int32 length);
 

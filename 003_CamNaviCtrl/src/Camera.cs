@@ -395,39 +395,43 @@ namespace CamNaviCtrl
         {
             // The callback runs on whatever thread the native library uses, so subscribers must
             // marshal to a UI thread themselves.
-            if (m_ehConnect != null)
+            EventHandler<EvtConnectData> ehConnect = m_ehConnect;
+            if (ehConnect != null)
             {
-                m_ehConnect(this, new EvtConnectData());
+                ehConnect(this, new EvtConnectData());
             }
         }
 
         private void OnDisconnectEvent(IntPtr pEvtData, IntPtr pUsrParam)
         {
-            if (m_ehDisconnect != null)
+            EventHandler<EvtDisconnectData> ehDisconnect = m_ehDisconnect;
+            if (ehDisconnect != null)
             {
-                m_ehDisconnect(this, new EvtDisconnectData());
+                ehDisconnect(this, new EvtDisconnectData());
             }
         }
 
         // 数字中断事件响应函数。
         private void OnDiInterruptEvent(IntPtr pEvtData, IntPtr pUsrParam)
         {
-            if (m_ehDiInterrupt != null)
+            EventHandler<EvtDiSnapData> ehDiInterrupt = m_ehDiInterrupt;
+            if (ehDiInterrupt != null)
             {
                 // The native event pointer is wrapped without copying, so subscribers should read
                 // it only during the callback.
-                m_ehDiInterrupt(this, new EvtDiSnapData(pEvtData));
+                ehDiInterrupt(this, new EvtDiSnapData(pEvtData));
             }
         }
 
         // 图像可用事件响应函数。
         private void OnImageReadyEvent(IntPtr pEvtData, IntPtr pUsrParam)
         {
-            if (m_ehImageReady != null)
+            EventHandler<EvtImgData> ehImageReady = m_ehImageReady;
+            if (ehImageReady != null)
             {
                 // Unlike GetImage, each image-ready event builds a new EvtImgData around the
                 // native pointer instead of reusing the shared instance.
-                m_ehImageReady(this, new EvtImgData(pEvtData));
+                ehImageReady(this, new EvtImgData(pEvtData));
             }
         }
 

@@ -175,11 +175,11 @@ namespace CamNaviCtrl
         /// <summary>
         /// เขียนข้อมูลลง Register
         /// </summary>
-        public GC_ERROR WriteRegData(UInt64 iAddress, out UInt32 pBuffer, out UInt64 iSize)
+        public GC_ERROR WriteRegData(UInt64 iAddress, ref UInt32 pBuffer, ref UInt64 iSize)
         {
-            // The out parameters mirror ReadRegData's signature and are passed straight through to
-            // the native write.
-            return CamNaviApi.CN_WriteRegData(m_pConfigure, iAddress, out pBuffer, out iSize);
+            // The ref parameters carry the caller's value and size straight through to the native
+            // write.
+            return CamNaviApi.CN_WriteRegData(m_pConfigure, iAddress, ref pBuffer, ref iSize);
         }
     }
 }

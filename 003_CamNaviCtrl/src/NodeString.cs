@@ -58,15 +58,14 @@ namespace CamNaviCtrl
                 CamNaviApi.CN_GetStringValue(m_pNode, sParamValue, ref lReadLenth);
 
                 // สร้าง builder ตามความยาวที่อ่านกลับมา
-                sParamValue = new StringBuilder(0, (int)lReadLenth);
+                sParamValue = new StringBuilder((int)lReadLenth, (int)lReadLenth);
 
                 // เรียกอีกครั้งเพื่ออ่านค่า (native จะเติมข้อความลงใน builder)
                 CamNaviApi.CN_GetStringValue(m_pNode, sParamValue, ref lReadLenth);
             }
 
-            // With a zero node the builder is still null, so this line throws
-            // NullReferenceException.
-            return sParamValue.ToString();
+            // With a zero node the builder is still null, and an empty string is returned.
+            return (sParamValue == null) ? String.Empty : sParamValue.ToString();
         }
 
         /// <summary>

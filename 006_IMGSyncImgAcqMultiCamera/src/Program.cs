@@ -203,6 +203,8 @@ namespace IMG_SyncImgAcqMultiCamera
             //
             camera1.StopAcq();
             camera2.StopAcq();
+            conf1.TLParamsLocked.Value = 0;
+            conf2.TLParamsLocked.Value = 0;
         }
     }
 }

@@ -149,6 +149,8 @@ namespace IMG_AsyncImgAcqMultiCamera
 
             camera1.StopAcq();
             camera2.StopAcq();
+            configure1.TLParamsLocked.Value = 0;
+            configure2.TLParamsLocked.Value = 0;
         }
     }
 }
