@@ -158,7 +158,7 @@ namespace CamNaviCtrl
             fixed (Byte* pDst = &m_byImageBuffer[0])
             {
                 // NOTE: คัดลอก buffer
-                OsApi.CopyMemory(pDst, (void*)(IntPtr)pPixelBuf, (Int32)m_iImageSize);
+                OsApi.CopyMemory(pDst, (void*)pPixelBuf, (Int32)m_iImageSize);
             }
 
             // The returned array is the shared cached buffer, not a copy, so callers that keep it
@@ -591,10 +591,7 @@ namespace CamNaviCtrl
     /// </summary>
     internal static class OsApi
     {
-        /// <summary>
-        /// The DLL name contains a trailing space as written; the entry point is looked up by name.
-        /// </summary>
-        [DllImport("kernel32.dll ", EntryPoint = "RtlMoveMemory")]
+        [DllImport("kernel32.dll", EntryPoint = "RtlMoveMemory")]
         [System.Security.SuppressUnmanagedCodeSecurity]
         public static extern unsafe void CopyMemory(void* dst, void* src, Int32 length);
 
