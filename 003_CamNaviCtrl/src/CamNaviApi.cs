@@ -356,7 +356,7 @@ namespace CamNaviCtrl
 
         [DllImport("CamNavi.dll", CharSet = CharSet.Ansi)]
         [SuppressUnmanagedCodeSecurity]
-        public static extern GC_ERROR CN_SetFloatValue(IntPtr pNode, double iValue);
+        public static extern GC_ERROR CN_SetFloatValue(IntPtr pNode, double dbValue);
 
         [DllImport("CamNavi.dll", CharSet = CharSet.Ansi)]
         [SuppressUnmanagedCodeSecurity]

@@ -52,16 +52,16 @@ namespace CamNaviCtrl
                 return null;
             }
 
-            IntPtr UnknownPtr = System.IntPtr.Zero;
-            UnknownPtr = CamNaviApi.CN_GetCameraConfigure(m_pCamera);
-            if (UnknownPtr == System.IntPtr.Zero)
+            IntPtr pConfigure = System.IntPtr.Zero;
+            pConfigure = CamNaviApi.CN_GetCameraConfigure(m_pCamera);
+            if (pConfigure == System.IntPtr.Zero)
             {
                 return null;
             }
 
             // Each call wraps the handle in a new CameraConfigure and replaces the cached field.
             // Node caches built by an earlier instance are not shared with the new one.
-            m_cCamConfigure = new CameraConfigure(UnknownPtr);
+            m_cCamConfigure = new CameraConfigure(pConfigure);
             return m_cCamConfigure;
         }
 
@@ -75,16 +75,16 @@ namespace CamNaviCtrl
                 return null;
             }
 
-            IntPtr UnknownPtr = System.IntPtr.Zero;
-            UnknownPtr = CamNaviApi.CN_GetCardConfigure(m_pCamera);
-            if (UnknownPtr == System.IntPtr.Zero)
+            IntPtr pConfigure = System.IntPtr.Zero;
+            pConfigure = CamNaviApi.CN_GetCardConfigure(m_pCamera);
+            if (pConfigure == System.IntPtr.Zero)
             {
                 return null;
             }
 
             // Each call creates a new wrapper and overwrites the field, so only the most recent
             // card configuration object is kept here.
-            m_cCardConfigure = new CardConfigure(UnknownPtr);
+            m_cCardConfigure = new CardConfigure(pConfigure);
             return m_cCardConfigure;
         }
 
@@ -98,16 +98,16 @@ namespace CamNaviCtrl
                 return null;
             }
 
-            IntPtr UnknownPtr = System.IntPtr.Zero;
-            UnknownPtr = CamNaviApi.CN_GetDigitalInput(m_pCamera, iPortNo);
-            if (UnknownPtr == System.IntPtr.Zero)
+            IntPtr pDigitalInput = System.IntPtr.Zero;
+            pDigitalInput = CamNaviApi.CN_GetDigitalInput(m_pCamera, iPortNo);
+            if (pDigitalInput == System.IntPtr.Zero)
             {
                 return null;
             }
 
             // Only the wrapper for the most recently requested port is kept. Requesting another
             // port replaces it.
-            m_cDigitalInput = new DigitalInput(UnknownPtr);
+            m_cDigitalInput = new DigitalInput(pDigitalInput);
             return m_cDigitalInput;
         }
 
@@ -121,15 +121,15 @@ namespace CamNaviCtrl
                 return null;
             }
 
-            IntPtr UnknownPtr = System.IntPtr.Zero;
-            UnknownPtr = CamNaviApi.CN_GetCounter(m_pCamera, iPortNo);
-            if (UnknownPtr == System.IntPtr.Zero)
+            IntPtr pCounter = System.IntPtr.Zero;
+            pCounter = CamNaviApi.CN_GetCounter(m_pCamera, iPortNo);
+            if (pCounter == System.IntPtr.Zero)
             {
                 return null;
             }
 
             // As with the digital input, only the last requested counter wrapper is kept.
-            m_cCounter = new Counter(UnknownPtr);
+            m_cCounter = new Counter(pCounter);
             return m_cCounter;
         }
 
@@ -152,7 +152,7 @@ namespace CamNaviCtrl
 
             // A nonzero result from Init means the native event data could not be read, and the
             // method returns null rather than a partly filled object.
-            if (m_cEvtImgData.Init(pEvtData) != 0)
+            if (m_cEvtImgData.Init(pEvtData) != GC_ERROR.GC_ERR_SUCCESS)
             {
                 return null;
             }

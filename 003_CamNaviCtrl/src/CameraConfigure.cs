@@ -27,13 +27,13 @@ namespace CamNaviCtrl
             // field null, so the next call tries again.
             if (m_pcWidth == null)
             {
-                IntPtr UnknownPtr = System.IntPtr.Zero;
-                UnknownPtr = CamNaviApi.CN_GetCameraWidth(m_pConfigure);
-                if (UnknownPtr == System.IntPtr.Zero)
+                IntPtr pNode = System.IntPtr.Zero;
+                pNode = CamNaviApi.CN_GetCameraWidth(m_pConfigure);
+                if (pNode == System.IntPtr.Zero)
                 {
                     return null;
                 }
-                m_pcWidth = new NodeInt(UnknownPtr);
+                m_pcWidth = new NodeInt(pNode);
             }
 
             return m_pcWidth;
@@ -47,13 +47,13 @@ namespace CamNaviCtrl
             // Cached after the first successful fetch, using the same retry-on-null rule as Width.
             if (m_pcHeight == null)
             {
-                IntPtr UnknownPtr = System.IntPtr.Zero;
-                UnknownPtr = CamNaviApi.CN_GetCameraHeight(m_pConfigure);
-                if (UnknownPtr == System.IntPtr.Zero)
+                IntPtr pNode = System.IntPtr.Zero;
+                pNode = CamNaviApi.CN_GetCameraHeight(m_pConfigure);
+                if (pNode == System.IntPtr.Zero)
                 {
                     return null;
                 }
-                m_pcHeight = new NodeInt(UnknownPtr);
+                m_pcHeight = new NodeInt(pNode);
             }
 
             return m_pcHeight;
@@ -67,13 +67,13 @@ namespace CamNaviCtrl
             // Cached lazily. A zero native result is not cached and gives null.
             if (m_pcPayloadSize == null)
             {
-                IntPtr UnknownPtr = System.IntPtr.Zero;
-                UnknownPtr = CamNaviApi.CN_GetCameraPayloadSize(m_pConfigure);
-                if (UnknownPtr == System.IntPtr.Zero)
+                IntPtr pNode = System.IntPtr.Zero;
+                pNode = CamNaviApi.CN_GetCameraPayloadSize(m_pConfigure);
+                if (pNode == System.IntPtr.Zero)
                 {
                     return null;
                 }
-                m_pcPayloadSize = new NodeInt(UnknownPtr);
+                m_pcPayloadSize = new NodeInt(pNode);
             }
 
             return m_pcPayloadSize;
@@ -87,13 +87,13 @@ namespace CamNaviCtrl
             // Cached lazily, using the same retry-on-null rule.
             if (m_pcSCPPacketSize == null)
             {
-                IntPtr UnknownPtr = System.IntPtr.Zero;
-                UnknownPtr = CamNaviApi.CN_GetCameraSCPPacketSize(m_pConfigure);
-                if (UnknownPtr == System.IntPtr.Zero)
+                IntPtr pNode = System.IntPtr.Zero;
+                pNode = CamNaviApi.CN_GetCameraSCPPacketSize(m_pConfigure);
+                if (pNode == System.IntPtr.Zero)
                 {
                     return null;
                 }
-                m_pcSCPPacketSize = new NodeInt(UnknownPtr);
+                m_pcSCPPacketSize = new NodeInt(pNode);
             }
 
             return m_pcSCPPacketSize;
@@ -107,13 +107,13 @@ namespace CamNaviCtrl
             // Cached lazily. This is an integer node even though its use is enable or disable.
             if (m_pcTLParamsLocked == null)
             {
-                IntPtr UnknownPtr = System.IntPtr.Zero;
-                UnknownPtr = CamNaviApi.CN_GetCameraTLParamsLocked(m_pConfigure);
-                if (UnknownPtr == System.IntPtr.Zero)
+                IntPtr pNode = System.IntPtr.Zero;
+                pNode = CamNaviApi.CN_GetCameraTLParamsLocked(m_pConfigure);
+                if (pNode == System.IntPtr.Zero)
                 {
                     return null;
                 }
-                m_pcTLParamsLocked = new NodeInt(UnknownPtr);
+                m_pcTLParamsLocked = new NodeInt(pNode);
             }
 
             return m_pcTLParamsLocked;
@@ -127,13 +127,13 @@ namespace CamNaviCtrl
             // Enum nodes are cached the same way as the integer nodes above.
             if (m_pcPixelFormat == null)
             {
-                IntPtr UnknownPtr = System.IntPtr.Zero;
-                UnknownPtr = CamNaviApi.CN_GetCameraPixelFormat(m_pConfigure);
-                if (UnknownPtr == System.IntPtr.Zero)
+                IntPtr pNode = System.IntPtr.Zero;
+                pNode = CamNaviApi.CN_GetCameraPixelFormat(m_pConfigure);
+                if (pNode == System.IntPtr.Zero)
                 {
                     return null;
                 }
-                m_pcPixelFormat = new NodeEnum(UnknownPtr);
+                m_pcPixelFormat = new NodeEnum(pNode);
             }
 
             return m_pcPixelFormat;
@@ -146,13 +146,13 @@ namespace CamNaviCtrl
         {
             if (m_pcAcquisitionMode == null)
             {
-                IntPtr UnknownPtr = System.IntPtr.Zero;
-                UnknownPtr = CamNaviApi.CN_GetCameraAcquisitionMode(m_pConfigure);
-                if (UnknownPtr == System.IntPtr.Zero)
+                IntPtr pNode = System.IntPtr.Zero;
+                pNode = CamNaviApi.CN_GetCameraAcquisitionMode(m_pConfigure);
+                if (pNode == System.IntPtr.Zero)
                 {
                     return null;
                 }
-                m_pcAcquisitionMode = new NodeEnum(UnknownPtr);
+                m_pcAcquisitionMode = new NodeEnum(pNode);
             }
 
             return m_pcAcquisitionMode;
@@ -166,13 +166,13 @@ namespace CamNaviCtrl
             // Command nodes are cached as well, so repeated Start calls reuse one wrapper.
             if (m_pcAcquisitionStart == null)
             {
-                IntPtr UnknownPtr = System.IntPtr.Zero;
-                UnknownPtr = CamNaviApi.CN_GetCameraAcquisitionStart(m_pConfigure);
-                if (UnknownPtr == System.IntPtr.Zero)
+                IntPtr pNode = System.IntPtr.Zero;
+                pNode = CamNaviApi.CN_GetCameraAcquisitionStart(m_pConfigure);
+                if (pNode == System.IntPtr.Zero)
                 {
                     return null;
                 }
-                m_pcAcquisitionStart = new NodeComd(UnknownPtr);
+                m_pcAcquisitionStart = new NodeComd(pNode);
             }
 
             return m_pcAcquisitionStart;
@@ -185,13 +185,13 @@ namespace CamNaviCtrl
         {
             if (m_pcAcquisitionStop == null)
             {
-                IntPtr UnknownPtr = System.IntPtr.Zero;
-                UnknownPtr = CamNaviApi.CN_GetCameraAcquisitionStop(m_pConfigure);
-                if (UnknownPtr == System.IntPtr.Zero)
+                IntPtr pNode = System.IntPtr.Zero;
+                pNode = CamNaviApi.CN_GetCameraAcquisitionStop(m_pConfigure);
+                if (pNode == System.IntPtr.Zero)
                 {
                     return null;
                 }
-                m_pcAcquisitionStop = new NodeComd(UnknownPtr);
+                m_pcAcquisitionStop = new NodeComd(pNode);
             }
 
             return m_pcAcquisitionStop;
@@ -204,19 +204,19 @@ namespace CamNaviCtrl
         {
             // The name-based lookups are not cached. Each call creates a fresh node wrapper, even
             // for the same name.
-            IntPtr UnknownPtr = System.IntPtr.Zero;
+            IntPtr pNode = System.IntPtr.Zero;
 
             // The node name is passed through a StringBuilder to match the native signature. A
             // name that does not exist results in a zero handle and a null return.
-            StringBuilder strNname = new StringBuilder();
-            strNname.Append(strNodeName);
-            UnknownPtr = CamNaviApi.CN_GetCameraCategoryNode(m_pConfigure, strNname);
-            if (UnknownPtr == System.IntPtr.Zero)
+            StringBuilder strName = new StringBuilder();
+            strName.Append(strNodeName);
+            pNode = CamNaviApi.CN_GetCameraCategoryNode(m_pConfigure, strName);
+            if (pNode == System.IntPtr.Zero)
             {
                 return null;
             }
 
-            NodeCategory cNode = new NodeCategory(UnknownPtr);
+            NodeCategory cNode = new NodeCategory(pNode);
             return cNode;
         }
 
@@ -225,17 +225,17 @@ namespace CamNaviCtrl
         /// </summary>
         public NodeBool GetBoolNode(string strNodeName)
         {
-            IntPtr UnknownPtr = System.IntPtr.Zero;
+            IntPtr pNode = System.IntPtr.Zero;
 
-            StringBuilder strNname = new StringBuilder();
-            strNname.Append(strNodeName);
-            UnknownPtr = CamNaviApi.CN_GetCameraBoolNode(m_pConfigure, strNname);
-            if (UnknownPtr == System.IntPtr.Zero)
+            StringBuilder strName = new StringBuilder();
+            strName.Append(strNodeName);
+            pNode = CamNaviApi.CN_GetCameraBoolNode(m_pConfigure, strName);
+            if (pNode == System.IntPtr.Zero)
             {
                 return null;
             }
 
-            NodeBool cNode = new NodeBool(UnknownPtr);
+            NodeBool cNode = new NodeBool(pNode);
             return cNode;
         }
 
@@ -244,17 +244,17 @@ namespace CamNaviCtrl
         /// </summary>
         public NodeEnum GetEnumNode(string strNodeName)
         {
-            IntPtr UnknownPtr = System.IntPtr.Zero;
-            StringBuilder strNname = new StringBuilder();
-            strNname.Append(strNodeName);
+            IntPtr pNode = System.IntPtr.Zero;
+            StringBuilder strName = new StringBuilder();
+            strName.Append(strNodeName);
 
-            UnknownPtr = CamNaviApi.CN_GetCameraEnumNode(m_pConfigure, strNname);
-            if (UnknownPtr == System.IntPtr.Zero)
+            pNode = CamNaviApi.CN_GetCameraEnumNode(m_pConfigure, strName);
+            if (pNode == System.IntPtr.Zero)
             {
                 return null;
             }
 
-            NodeEnum cNode = new NodeEnum(UnknownPtr);
+            NodeEnum cNode = new NodeEnum(pNode);
             return cNode;
         }
 
@@ -263,18 +263,18 @@ namespace CamNaviCtrl
         /// </summary>
         public NodeInt GetIntNode(string strNodeName)
         {
-            IntPtr UnknownPtr = System.IntPtr.Zero;
+            IntPtr pNode = System.IntPtr.Zero;
 
-            StringBuilder strNname = new StringBuilder();
-            strNname.Append(strNodeName);
+            StringBuilder strName = new StringBuilder();
+            strName.Append(strNodeName);
 
-            UnknownPtr = CamNaviApi.CN_GetCameraIntNode(m_pConfigure, strNname);
-            if (UnknownPtr == System.IntPtr.Zero)
+            pNode = CamNaviApi.CN_GetCameraIntNode(m_pConfigure, strName);
+            if (pNode == System.IntPtr.Zero)
             {
                 return null;
             }
 
-            NodeInt cNode = new NodeInt(UnknownPtr);
+            NodeInt cNode = new NodeInt(pNode);
             return cNode;
         }
 
@@ -283,18 +283,18 @@ namespace CamNaviCtrl
         /// </summary>
         public NodeFloat GetFloatNode(string strNodeName)
         {
-            IntPtr UnknownPtr = System.IntPtr.Zero;
+            IntPtr pNode = System.IntPtr.Zero;
 
-            StringBuilder strNname = new StringBuilder();
-            strNname.Append(strNodeName);
+            StringBuilder strName = new StringBuilder();
+            strName.Append(strNodeName);
 
-            UnknownPtr = CamNaviApi.CN_GetCameraFloatNode(m_pConfigure, strNname);
-            if (UnknownPtr == System.IntPtr.Zero)
+            pNode = CamNaviApi.CN_GetCameraFloatNode(m_pConfigure, strName);
+            if (pNode == System.IntPtr.Zero)
             {
                 return null;
             }
 
-            NodeFloat cNode = new NodeFloat(UnknownPtr);
+            NodeFloat cNode = new NodeFloat(pNode);
             return cNode;
         }
 
@@ -303,18 +303,18 @@ namespace CamNaviCtrl
         /// </summary>
         public NodeComd GetComdNode(string strNodeName)
         {
-            IntPtr UnknownPtr = System.IntPtr.Zero;
+            IntPtr pNode = System.IntPtr.Zero;
 
-            StringBuilder strNname = new StringBuilder();
-            strNname.Append(strNodeName);
+            StringBuilder strName = new StringBuilder();
+            strName.Append(strNodeName);
 
-            UnknownPtr = CamNaviApi.CN_GetCameraComdNode(m_pConfigure, strNname);
-            if (UnknownPtr == System.IntPtr.Zero)
+            pNode = CamNaviApi.CN_GetCameraComdNode(m_pConfigure, strName);
+            if (pNode == System.IntPtr.Zero)
             {
                 return null;
             }
 
-            NodeComd cNode = new NodeComd(UnknownPtr);
+            NodeComd cNode = new NodeComd(pNode);
             return cNode;
         }
 
@@ -323,18 +323,18 @@ namespace CamNaviCtrl
         /// </summary>
         public NodeString GetStringNode(string strNodeName)
         {
-            IntPtr UnknownPtr = System.IntPtr.Zero;
+            IntPtr pNode = System.IntPtr.Zero;
 
-            StringBuilder strNname = new StringBuilder();
-            strNname.Append(strNodeName);
+            StringBuilder strName = new StringBuilder();
+            strName.Append(strNodeName);
 
-            UnknownPtr = CamNaviApi.CN_GetCameraStringNode(m_pConfigure, strNname);
-            if (UnknownPtr == System.IntPtr.Zero)
+            pNode = CamNaviApi.CN_GetCameraStringNode(m_pConfigure, strName);
+            if (pNode == System.IntPtr.Zero)
             {
                 return null;
             }
 
-            NodeString cNode = new NodeString(UnknownPtr);
+            NodeString cNode = new NodeString(pNode);
             return cNode;
         }
 

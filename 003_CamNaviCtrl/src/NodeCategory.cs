@@ -28,14 +28,14 @@ namespace CamNaviCtrl
         /// </summary>
         public UInt32 GetNumFeatures()
         {
-            UInt32 iNumNum = 0;
+            UInt32 iNumFeatures = 0;
             if (m_pNode != System.IntPtr.Zero)
             {
                 // A zero node yields a count of 0, so a loop over features simply runs no
                 // iterations.
-                iNumNum = CamNaviApi.CN_GetNumFeatures(m_pNode);
+                iNumFeatures = CamNaviApi.CN_GetNumFeatures(m_pNode);
             }
-            return iNumNum;
+            return iNumFeatures;
         }
 
         /// <summary>
@@ -46,11 +46,11 @@ namespace CamNaviCtrl
             // Names longer than 1024 characters are limited by what the native side writes into
             // this capacity; the two sizes must stay equal.
             StringBuilder sName = new StringBuilder(1024); // ตัวรับชื่อฟีเจอร์ (เตรียมขนาดมาตรฐาน)
-            UInt32 iMaxLenth = 1024;                       // ขนาด buffer ที่อนุญาต
+            UInt32 iMaxLength = 1024;                       // ขนาด buffer ที่อนุญาต
 
             if (m_pNode != System.IntPtr.Zero)
             {
-                CamNaviApi.CN_GetFeatureName(m_pNode, index, sName, iMaxLenth);
+                CamNaviApi.CN_GetFeatureName(m_pNode, index, sName, iMaxLength);
             }
 
             // With a zero node, or a native call that writes nothing, the result is an empty

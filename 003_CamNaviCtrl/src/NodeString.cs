@@ -51,17 +51,17 @@ namespace CamNaviCtrl
 
             if (m_pNode != System.IntPtr.Zero)
             {
-                // ขอขนาดสตริงก่อน: เรียกครั้งแรกส่ง buffer = null เพื่อให้ native เติม length กลับมาใน lReadLenth
-                UInt64 lReadLenth = 0;
+                // ขอขนาดสตริงก่อน: เรียกครั้งแรกส่ง buffer = null เพื่อให้ native เติม length กลับมาใน lReadLength
+                UInt64 lReadLength = 0;
                 // The first call passes a null builder only so the native side reports the
                 // required length.
-                CamNaviApi.CN_GetStringValue(m_pNode, sParamValue, ref lReadLenth);
+                CamNaviApi.CN_GetStringValue(m_pNode, sParamValue, ref lReadLength);
 
                 // สร้าง builder ตามความยาวที่อ่านกลับมา
-                sParamValue = new StringBuilder((int)lReadLenth, (int)lReadLenth);
+                sParamValue = new StringBuilder((int)lReadLength, (int)lReadLength);
 
                 // เรียกอีกครั้งเพื่ออ่านค่า (native จะเติมข้อความลงใน builder)
-                CamNaviApi.CN_GetStringValue(m_pNode, sParamValue, ref lReadLenth);
+                CamNaviApi.CN_GetStringValue(m_pNode, sParamValue, ref lReadLength);
             }
 
             // With a zero node the builder is still null, and an empty string is returned.
