@@ -126,16 +126,16 @@ namespace DIO_DioConfiguration
             long cntDelayMax = pCntDelayNode.Max;
             long cntDelayMin = pCntDelayNode.Min;
 
-            NodeInt pDoPulseWidthdNode = pCounter.GetPulseWidth();
-            if (null == pDoPulseWidthdNode)
+            NodeInt pDoPulseWidthNode = pCounter.GetPulseWidth();
+            if (null == pDoPulseWidthNode)
             {
                 System.Console.WriteLine("ERROR: Invalid DoPulseWidth !!");
                 return;
             }
-            pDoPulseWidthdNode.Value = 1;
-            long doPulseWidthValue = pDoPulseWidthdNode.Value;
-            long doPulseWidthMax = pDoPulseWidthdNode.Max;
-            long doPulseWidthMin = pDoPulseWidthdNode.Min;
+            pDoPulseWidthNode.Value = 1;
+            long doPulseWidthValue = pDoPulseWidthNode.Value;
+            long doPulseWidthMax = pDoPulseWidthNode.Max;
+            long doPulseWidthMin = pDoPulseWidthNode.Min;
 
             NodeBool pDoOutput = pCounter.GetOutputValue();
             if (null == pDoOutput)

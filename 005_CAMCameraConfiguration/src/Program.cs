@@ -119,7 +119,7 @@ namespace CAM_CameraConfiguration
                 Console.WriteLine("ERROR: Invalid TriggerSource node !!");
                 return;
             }
-            long tiggerSource = node_TriggerSource.Value;
+            long triggerSource = node_TriggerSource.Value;
 
             NodeEnum node_TriggerMode = configure.GetEnumNode("TriggerMode");
             if (node_TriggerMode == null)

@@ -9,7 +9,7 @@ namespace IMG_SyncImgAcqMultiCamera
         static void Main(string[] args)
         {
             //
-            // Camera InstanceÇ∆Configure InstanceÇÃéÊìæ
+            // Get the Camera and Configure instances
             //
             CameraManager mgr = new CameraManager();
             uint count = mgr.GetNumCameras();
@@ -28,18 +28,18 @@ namespace IMG_SyncImgAcqMultiCamera
             }
 
             //
-            // CameraÇÃéÊìæ
+            // Get the Camera
             //
             Camera camera1 = mgr.GetCamera(id0);
 
             //
-            // CameraÇÃéÊìæ
+            // Get the Camera
             //
             string id1 = mgr.GetCameraID(1);
             Camera camera2 = mgr.GetCamera(id1);
 
             //
-            // ConfigureÇÃéÊìæ
+            // Get the Configure
             //
             CameraConfigure conf1 = camera1.GetCameraConfigure();
             // The early returns up to here happen before any acquisition has started, so nothing
@@ -58,7 +58,7 @@ namespace IMG_SyncImgAcqMultiCamera
             }
 
             //
-            // TLParameterÇÃLOCK
+            // Lock the TL parameters
             //
             if (conf1.TLParamsLocked == null)
             {
@@ -78,7 +78,7 @@ namespace IMG_SyncImgAcqMultiCamera
             conf2.TLParamsLocked.Value = 1;
 
             //
-            // AcqModeÇÃê›íË
+            // Set AcqMode
             //
             if (conf1.AcquisitionMode == null)
             {

@@ -59,7 +59,7 @@ namespace ZensaLin
             }
 
             uint oneshotEnable = 0, oneshotSource = 0, oneshotGate = 0, oneshotSignalDelay = 0;
-            uint pwmOutGate = 0, pwmOutOutInv = 0;
+            uint pwmOutGate = 0, pwmOutInv = 0;
             uint PWMO_FRQ = 100000;
             double PWMO_PCH = 0.80, PWMO_WIDTH = 0.01;
 
@@ -75,7 +75,7 @@ namespace ZensaLin
             uint PWMO_HighPeriod = (uint)((TIMEPERPERIOD_HIGH / PWMO_RESOLUTION) + 0.5);
             uint PWMO_LowPeriod = (uint)((TIMEPERPERIOD_LOW / PWMO_RESOLUTION) + 0.5);
 
-            //one shotÏà¹Ø²ÎÊý
+            // One-shot parameters
             NodeBool oneShotEnableNode = card.GetBoolNode("OneShotEnable");
             NodeEnum oneShotTriggerSourceNode = card.GetEnumNode("OneShotTriggerSource");
             NodeComd oneShotTriggerSoftwareNode = card.GetComdNode("OneShotTriggerSoftware");
@@ -83,12 +83,12 @@ namespace ZensaLin
             NodeInt SignalDelayNode = card.GetIntNode("OneShotSignalDelay");
             NodeInt SignalDelayLatchNode = card.GetIntNode("OneShotSignalDelayLatch");
 
-            //PWMÏà¹Ø²ÎÊý
+            // PWM parameters
             NodeBool PwmEnableNode = card.GetBoolNode("PwmEnable");
             NodeEnum PwmLevelGateInverterNode = card.GetEnumNode("PwmLevelGateInverter");
             NodeEnum PwmTriggerSourceNode = card.GetEnumNode("PwmTriggerSource");
             NodeInt PwmLowPeriodNode = card.GetIntNode("PwmLowPeriod");
-            NodeInt PwmLowPeriodLatchtNode = card.GetIntNode("PwmLowPeriodLatch");
+            NodeInt PwmLowPeriodLatchNode = card.GetIntNode("PwmLowPeriodLatch");
             NodeInt PwmHighPeriodNode = card.GetIntNode("PwmHighPeriod");
             NodeInt PwmHighPeriodLatchNode = card.GetIntNode("PwmHighPeriodLatch");
             NodeInt PwmOutputCountNode = card.GetIntNode("PwmOutputCount");
@@ -101,7 +101,7 @@ namespace ZensaLin
             // 1000 pulses.
             uint PwmOutputCount = (uint)(PWMO_WIDTH / TIMEPERPERIOD + 0.5);
             PwmOutputCountNode.SetValue(PwmOutputCount);
-            PwmOutputInverterNode.SetValue(pwmOutOutInv);
+            PwmOutputInverterNode.SetValue(pwmOutInv);
 
             if (oneshotEnable > 0)
             {
