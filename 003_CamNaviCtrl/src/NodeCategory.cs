@@ -46,7 +46,7 @@ namespace CamNaviCtrl
             // Names longer than 1024 characters are limited by what the native side writes into
             // this capacity; the two sizes must stay equal.
             StringBuilder sName = new StringBuilder(1024); // ตัวรับชื่อฟีเจอร์ (เตรียมขนาดมาตรฐาน)
-            UInt32 iMaxLength = 1024;                       // ขนาด buffer ที่อนุญาต
+            UInt32 iMaxLength = 1024;                      // ขนาด buffer ที่อนุญาต
 
             if (m_pNode != System.IntPtr.Zero)
             {
